@@ -1,0 +1,42 @@
+using System;
+
+namespace Calculator {
+    class Program {
+        /// <summary>
+        /// Expects args as number, operator, number; arguments beyond the third are ignored.
+        /// </summary>
+        public static void Main(string[] args) {
+            if (args.Length == 0) {
+                Console.WriteLine("请在命令行下运行");
+                // Waits for a key so the message stays visible when launched outside a console.
+                Console.ReadKey();
+            }
+            else if (args.Length < 3) {
+                Console.WriteLine("参数不足, 请重试");
+            }
+            else {
+                double a = Convert.ToDouble(args[0]);
+                string b = args[1];
+                double c = Convert.ToDouble(args[2]);
+
+                if (b == "+" | b == "加" | b == "add" | b == "p") {
+                    Console.WriteLine((a + c).ToString("F2"));
+                }
+                else if (b == "x" | b == "乘" | b == "m") {
+                    Console.WriteLine((a * c).ToString("F2"));
+                }
+                else if (b == "/" | b == "除" | b == "d") {
+                    // Dividing by zero gives Infinity or NaN rather than throwing, since these are
+                    // doubles.
+                    Console.WriteLine((a / c).ToString("F2"));
+                }
+                else if (b == "-" | b == "减" | b == "s") {
+                    Console.WriteLine((a - c).ToString("F2"));
+                }
+                else {
+                    Console.WriteLine("未知符号, 请重试");
+                }
+            }
+        }
+    }
+}
