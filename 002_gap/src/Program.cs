@@ -43,6 +43,7 @@ namespace gap
                         arg += args[i] + " ";
                     }
                 }
+                arg = arg.TrimEnd(' ');
             }
             if (!File.Exists(arg))
             {
@@ -68,19 +69,13 @@ namespace gap
             }
             else
             {
-                if (!is_restart)
+                if (!RunProgram(arg))
                 {
-                    Environment.Exit(0);
-                }
-                else
-                {
-                    if (!RunProgram(arg))
-                    {
-                        Console.WriteLine("[Info]Press_any_key_to_exit");
-                        Console.ReadKey();
-                    }
+                    Console.WriteLine("[Info]Press_any_key_to_exit");
+                    Console.ReadKey();
                     Environment.Exit(1);
                 }
+                Environment.Exit(0);
             }
         }
 
