@@ -46,7 +46,7 @@ namespace Tests
         [Theory]
         [InlineData("[Error]No_argument\n简介: 以管理员模式运行指定程序或脚本 作者: 酷安@示例作者 2025.2.17-1\n用法: gap.exe 文件路径\n")]
         [InlineData("[Error]File_not_found\n", "no such file")]
-        public void GapRefusesAMissingFile(string output, params string[] args)
+        public void GapChecksItsArgument(string output, params string[] args)
         {
             Assert.Equal((1, output), Run(["mono", Gap, .. args]));
         }
