@@ -76,7 +76,7 @@ namespace Tests
             string script = Script();
             string gap = Path.Combine(Path.GetDirectoryName(script), "gap.exe");
             File.Copy(Gap, gap);
-            var (code, output) = Run("setpriv", "--reuid=65534", "--regid=65534", "--clear-groups", "mono", gap, script);
+            var (code, output) = Run("setpriv", "--reuid=65534", "--regid=65534", "--clear-groups", "env", "--chdir=" + Path.GetDirectoryName(script), "mono", gap, script);
             Assert.Equal(1, code);
             // The restarted copy writes to the same console as the first one, at the same time.
             foreach (string line in new[] { "[Error]No_administrator_privileges", "[Info]Waiting_for_user_authorization",
