@@ -38,6 +38,7 @@ namespace Tests
         [InlineData("请在命令行下运行")]
         [InlineData("参数不足, 请重试", "1", "+")]
         [InlineData("未知符号, 请重试", "1", "?", "2")]
+        [InlineData("数字无效, 请重试", "1", "+", "two")]
         public void CalculatorTellsWhatIsWrong(string message, params string[] args)
         {
             Assert.Equal((0, message + "\n"), Run(["mono", Calculator, .. args]));

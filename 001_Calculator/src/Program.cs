@@ -15,11 +15,14 @@ namespace Calculator {
                 Console.WriteLine("参数不足, 请重试");
             }
             else {
-                double a = Convert.ToDouble(args[0]);
+                double a;
                 string b = args[1];
-                double c = Convert.ToDouble(args[2]);
+                double c;
 
-                if (b == "+" | b == "加" | b == "add" | b == "p") {
+                if (!double.TryParse(args[0], out a) | !double.TryParse(args[2], out c)) {
+                    Console.WriteLine("数字无效, 请重试");
+                }
+                else if (b == "+" | b == "加" | b == "add" | b == "p") {
                     Console.WriteLine((a + c).ToString("F2"));
                 }
                 else if (b == "x" | b == "乘" | b == "m") {
