@@ -16,24 +16,24 @@ namespace Calculator {
             }
             else {
                 double a;
-                string b = args[1];
+                string op = args[1];
                 double c;
 
                 if (!double.TryParse(args[0], out a) | !double.TryParse(args[2], out c)) {
                     Console.WriteLine("数字无效, 请重试");
                 }
-                else if (b == "+" | b == "加" | b == "add" | b == "p") {
+                else if (op == "+" | op == "加" | op == "add" | op == "p") {
                     Console.WriteLine((a + c).ToString("F2"));
                 }
-                else if (b == "x" | b == "乘" | b == "m") {
+                else if (op == "x" | op == "乘" | op == "m") {
                     Console.WriteLine((a * c).ToString("F2"));
                 }
-                else if (b == "/" | b == "除" | b == "d") {
+                else if (op == "/" | op == "除" | op == "d") {
                     // Dividing by zero gives Infinity or NaN rather than throwing, since these are
                     // doubles.
                     Console.WriteLine((a / c).ToString("F2"));
                 }
-                else if (b == "-" | b == "减" | b == "s") {
+                else if (op == "-" | op == "减" | op == "s") {
                     Console.WriteLine((a - c).ToString("F2"));
                 }
                 else {
