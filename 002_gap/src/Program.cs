@@ -90,7 +90,7 @@ namespace gap
             return principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
 
-        private static void RestartAsAdmin(string programPath)
+        private static void RestartAsAdmin(string arguments)
         {
             // The "runas" verb only raises the consent prompt when UseShellExecute is true.
             ProcessStartInfo startInfo = new ProcessStartInfo
@@ -99,7 +99,7 @@ namespace gap
                 WorkingDirectory = Environment.CurrentDirectory,
                 FileName = Assembly.GetEntryAssembly().Location,
                 Verb = "runas",
-                Arguments = programPath
+                Arguments = arguments
             };
 
             try
